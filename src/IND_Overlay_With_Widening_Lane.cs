@@ -14,7 +14,7 @@ namespace Subassembly
 		private static MethodInfo _GetOutputParametersMethod = null;
 
 		/// <summary>
-		/// Runs once per process. A compile failure escapes it, so every later use of this type
+		/// Runs once per process. A compile or load failure escapes it, so every later use of this type
 		/// throws TypeInitializationException.
 		/// </summary>
 		static IND_Overlay_With_Widening_Lane()
@@ -35,7 +35,6 @@ namespace Subassembly
 				// timestamps keep the existing library.
 				if (proxyDllTime < xamlTime) requiredRecompile = true;
 			}
-			else return;
 
 			if (requiredRecompile)
 			{
@@ -74,6 +73,7 @@ namespace Subassembly
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 

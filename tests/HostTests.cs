@@ -53,6 +53,8 @@ namespace Tests
 			Assert.Contains("Draw" + _names, Run().Output);
 			File.SetLastWriteTime(Template, time.AddMinutes(1));
 			Assert.Contains("Redrawn" + _names, Run().Output);
+			File.Delete(Template);
+			Assert.Contains("Redrawn" + _names, Run().Output);
 		}
 
 		[Fact]
