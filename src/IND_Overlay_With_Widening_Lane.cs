@@ -38,10 +38,10 @@ namespace Subassembly
 
 			if (requiredRecompile)
 			{
-				string sourceCodeTempalte = File.ReadAllText(proxyAssemblyDllTemplateFile);
+				string sourceCodeTemplate = File.ReadAllText(proxyAssemblyDllTemplateFile);
 				// These placeholders must match the tokens in the template exactly, or the text is
 				// left unreplaced.
-				string sourceCodes = sourceCodeTempalte.Replace("%SubassemblyClassName_Proxy%", "IND_Overlay_With_Widening_Lane");
+				string sourceCodes = sourceCodeTemplate.Replace("%SubassemblyClassName_Proxy%", "IND_Overlay_With_Widening_Lane");
 				sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "cdadc0f11a9d4d0492340e1ce78f51e9");
 				sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.5.131.0");
 				string[] assembliesReferenced = { @"System.Windows.Forms.dll", @"Microsoft.CSharp.dll", @"System.dll" };
