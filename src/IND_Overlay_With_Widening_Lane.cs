@@ -23,17 +23,17 @@ namespace Subassembly
 			// beside the host executable.
 			string proxyAssemblyDll = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			proxyAssemblyDll = Path.Combine(proxyAssemblyDll, "cdadc0f11a9d4d0492340e1ce78f51e9_Proxy.dll");
-			string executingAssemblyDirectory = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-			string proxyAssemblyDllTemplateFile = Path.Combine(executingAssemblyDirectory, "ProxyDllTemplate.tpl");
+			string executableDirectory = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+			string proxyAssemblyDllTemplateFile = Path.Combine(executableDirectory, "ProxyDllTemplate.tpl");
 			bool requiredRecompile = false;
 			if (!File.Exists(proxyAssemblyDll)) requiredRecompile = true;
 			else if (File.Exists(proxyAssemblyDllTemplateFile))
 			{
 				DateTime proxyDllTime = File.GetLastWriteTime(proxyAssemblyDll);
-				DateTime xamlTime = File.GetLastWriteTime(proxyAssemblyDllTemplateFile);
+				DateTime templateTime = File.GetLastWriteTime(proxyAssemblyDllTemplateFile);
 				// The library is rebuilt only when the template is strictly newer, so equal
 				// timestamps keep the existing library.
-				if (proxyDllTime < xamlTime) requiredRecompile = true;
+				if (proxyDllTime < templateTime) requiredRecompile = true;
 			}
 
 			if (requiredRecompile)
